@@ -1,0 +1,26 @@
+/*
+ * Holds a pair of versions, one declared compatible with the other, with an empty constructor for
+ * initializers and one that sets both.
+ */
+using System;
+
+namespace QRLib.Data
+{
+    public class CompatibleVersion
+    {
+        public Version Version { get; set; }
+
+        public Version CompatibleTo { get; set; }
+
+        public CompatibleVersion()
+        {
+
+        }
+
+        public CompatibleVersion(Version version, Version compatibleTo)
+        {
+            Version = version;
+            CompatibleTo = compatibleTo;
+        }
+    }
+}
