@@ -23,6 +23,7 @@ using QRLib.Properties;
 using ZXing;
 using ZXing.Common;
 using ZXing.QrCode.Internal;
+using Version = System.Version;
 
 namespace QRLib
 {
