@@ -38,6 +38,14 @@ namespace QRLib.Tests
             return images.Select(decode).ToArray();
         }
 
+        /// <summary>
+        /// Байты прочитанных текстов в кодировке библиотеки, как их принимает UnzipQrCodes
+        /// </summary>
+        private static byte[][] payloads(IEnumerable<byte[]> images)
+        {
+            return decodeAll(images).Select(a => __encoding.GetBytes(a)).ToArray();
+        }
+
         private static QrCodeInfo info(string data)
         {
             return new QrCodeInfo(data, 2, 3, 4, 5, "1234567890", "ДОК-7", true, new DateTime(2026, 12, 24, 10, 30, 0));
@@ -143,8 +151,7 @@ namespace QRLib.Tests
             Assert.True(uniqCount > 1);
             Assert.Equal(8, images.Length);
             Assert.Equal(images[0], images[uniqCount]);
-            IEnumerable<byte[]> payloads = decodeAll(images).Reverse().Select(a => __encoding.GetBytes(a));
-            Assert.Equal(data, utils.UnzipQrCodes(payloads, zipType));
+            Assert.Equal(data, utils.UnzipQrCodes(payloads(images).Reverse(), zipType));
         }
 
         [Fact]
@@ -153,8 +160,8 @@ namespace QRLib.Tests
             QrUtils utils = new QrUtils();
             string data = text(700);
             Assert.Throws<InvalidOperationException>(() => utils.GetZipCompressedQrCodes(text(2000), Guid.NewGuid(), 1, out _, out _, out _).ToArray());
-            byte[][] first = decodeAll(utils.GetZipCompressedQrCodes(data, Guid.NewGuid(), 3, out _, out _, out _)).Select(a => __encoding.GetBytes(a)).ToArray();
-            byte[][] second = decodeAll(utils.GetZipCompressedQrCodes(data, Guid.NewGuid(), 3, out _, out _, out _)).Select(a => __encoding.GetBytes(a)).ToArray();
+            byte[][] first = payloads(utils.GetZipCompressedQrCodes(data, Guid.NewGuid(), 3, out _, out _, out _));
+            byte[][] second = payloads(utils.GetZipCompressedQrCodes(data, Guid.NewGuid(), 3, out _, out _, out _));
 
             Assert.Throws<InvalidOperationException>(() => utils.UnzipQrCodes(first.Skip(1).Concat(second.Take(1))));
             Assert.Throws<InvalidOperationException>(() => utils.UnzipQrCodes(first.Skip(1)));
