@@ -1,6 +1,6 @@
 /*
- * Тесты заданий QrUtils: изображения читаются обратно ZXing-ом, как их прочитал бы сканер, а
- * прочитанные тексты передаются в методы разбора.
+ * Tests of the QrUtils jobs: the images are read back with ZXing, as a scanner would read them, and
+ * the read texts are passed to the parsing methods.
  */
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 /*
- * Упаковка версии в ushort по 4 бита на часть и обратно, копирование потоков.
+ * Packs a version into a ushort at 4 bits per part and back, and copies streams.
  */
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
 /*
- * Перечисление методов упаковки данных; QrUtils.ArcEnum хранит их порядковые номера в префиксе.
+ * Lists the data packing methods; QrUtils.ArcEnum stores their ordinal numbers in the prefix.
  */
 namespace Contracts
 {

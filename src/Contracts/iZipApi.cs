@@ -1,6 +1,6 @@
 /*
- * Интерфейс упаковщика: строка в упакованную строку и обратно, распаковка из потока и проверка
- * символов, которые кодировка не передаёт.
+ * The packer interface: a string to a packed string and back, unpacking from a stream, and a check
+ * for characters the encoding cannot carry.
  */
 using System.IO;
 

@@ -1,6 +1,6 @@
 /*
- * Кодировка windows-1251 (ECI 22), в которой один символ - один байт, и перевод чисел в символы и
- * обратно. Экземпляр - упаковщик для ZipType.No: строка не меняется.
+ * The windows-1251 encoding (ECI 22), in which one character is one byte, and the conversion of
+ * numbers to characters and back. An instance is the packer for ZipType.No: the string is unchanged.
  */
 using System.IO;
 using System.Text;

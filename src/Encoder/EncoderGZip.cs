@@ -1,5 +1,5 @@
 /*
- * Упаковщик GZip в кодировке EncodeHelper без base64.
+ * The GZip packer in the EncodeHelper encoding, without base64.
  */
 namespace Encoder
 {

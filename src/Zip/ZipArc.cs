@@ -1,5 +1,5 @@
 /*
- * Упаковщик Zip: то же, что GZipArc, но сжатые байты - zip-архив с одной записью.
+ * The Zip packer: the same as GZipArc, but the compressed bytes are a zip archive with one entry.
  */
 using System.IO;
 using System.IO.Compression;

@@ -1,6 +1,6 @@
 /*
- * Разбиение строки на части с префиксом: префикс запрашивается по одному разу на часть, по
- * порядку, так что нумерующий префикс считает части.
+ * Splits a string into parts with a prefix: the prefix is asked for once per part, in order, so a
+ * numbering prefix counts the parts.
  */
 using System;
 using System.Collections.Generic;

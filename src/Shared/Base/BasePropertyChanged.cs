@@ -1,5 +1,5 @@
 /*
- * Основа объектов с уведомлением об изменении свойств.
+ * The base of objects that notify of property changes.
  */
 using System.ComponentModel;
 
