@@ -1,7 +1,7 @@
 /*
- * Example use of the library: from the command line text it builds the upper code, the lower codes,
- * the first-page set and the free-form split, saves the images as BMP, reads them back with ZXing
- * and passes the read texts to the parsing methods.
+ * Example use of the library: from the command line text it builds the upper code, the lower
+ * codes, the first-page set and the free-form split, saves the images as BMP, reads them back with
+ * ZXing and passes the read texts to the parsing methods.
  */
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 /*
- * Tests of the QrUtils jobs: the images are read back with ZXing, as a scanner would read them, and
- * the read texts are passed to the parsing methods.
+ * Tests of the QrUtils jobs: the images are read back with ZXing, as a scanner would read them,
+ * and the read texts are passed to the parsing methods.
  */
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 /*
  * The windows-1251 encoding (ECI 22), in which one character is one byte, and the conversion of
- * numbers to characters and back. An instance is the packer for ZipType.No: the string is unchanged.
+ * numbers to characters and back. An instance is the ZipType.No packer: the string stays as is.
  */
 using System.IO;
 using System.Text;

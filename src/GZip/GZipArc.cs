@@ -1,7 +1,7 @@
 /*
- * The GZip packer: the string's bytes in the given encoding are compressed, and the compressed bytes
- * are passed as a string, one character of the same encoding per byte. With the base64 flag the
- * string is turned into base64 before compression and back from it after unpacking.
+ * The GZip packer: the string's bytes in the given encoding are compressed, and the compressed
+ * bytes are passed as a string, one character of the same encoding per byte. With the base64 flag
+ * the string is turned into base64 before compression and back from it after unpacking.
  */
 using System;
 using System.IO;
