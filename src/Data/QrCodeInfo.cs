@@ -112,11 +112,10 @@ namespace QRLib.Data
         /// </summary>
         public QrCodeInfo Clone()
         {
-            // String.Clone returns the same instance, so Data is shared; a null Data throws
-            // NullReferenceException here.
+            // String.Clone returns the same instance, so Data is shared; a null Data stays null.
             return new QrCodeInfo
             {
-                Data = Data.Clone() as string,
+                Data = Data?.Clone() as string,
                 PageCountInDocument = PageCountInDocument,
                 PageCountInSection = PageCountInSection,
                 PageNumberInSection = PageNumberInSection,
