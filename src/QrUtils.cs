@@ -475,7 +475,7 @@ namespace QRLib
                     break;
                 }
             }
-            return (byte)totalPackets;
+            return totalPackets;
         }
 
         private IEnumerable<byte[]> getZipCompressedQrCodes(
@@ -526,7 +526,7 @@ namespace QRLib
                         () =>
                         {
                             string docIdStr = encoding.GetString(docIdBytes);
-                            return $"{docIdStr}{(byte)packetNum++:D2}{(byte)totalPackets:D2}";
+                            return $"{docIdStr}{packetNum++:D2}{totalPackets:D2}";
                         };
                     // evenMatrixDataRanges resets packetNum to 0 through its ref parameter before
                     // every split attempt. Since the lambda captured that same variable, a retried
@@ -787,7 +787,7 @@ namespace QRLib
 
                 // The same array reference is added each time, so repeated entries share one
                 // buffer.
-                for (int i1 = 0; i1 < (byte)count; i1++)
+                for (int i1 = 0; i1 < count; i1++)
                 {
                     res.Add(imgBytes1);
                 }
@@ -817,7 +817,7 @@ namespace QRLib
                     ImageFormat.Bmp,
                     locClOut,
                     out byte sizeTmp);
-                for (int i1 = 0; i1 < (byte)count; i1++)
+                for (int i1 = 0; i1 < count; i1++)
                 {
                     res.Add(imgBytes2);
                 }
@@ -844,7 +844,7 @@ namespace QRLib
                     ImageFormat.Bmp,
                     locClOut,
                     out byte sizeTmp);
-                for (int i1 = 0; i1 < (byte)count; i1++)
+                for (int i1 = 0; i1 < count; i1++)
                 {
                     res.Add(imgBytes3);
                 }
@@ -1228,7 +1228,7 @@ namespace QRLib
 
                 var bytesSz = eclRanges.RangeList.SingleOrDefault(a=>a.BytesFrom <= len 
                                                              && a.BytesTo >= len 
-                                                             && a.MatrixSize<=69);
+                                                             && a.MatrixSize<=MATRIX_SIZE_69);
                 if (bytesSz != null)
                 {
                     clOut = eclRanges.ErrCorrLevel;

@@ -181,7 +181,7 @@ namespace QRLib.Data
                 res.TimeMark = DateTime.FromBinary((long)EncodeHelper.GetULongValueFromCharArray(strTimeMark.ToCharArray()));
                 string isSpecific = data.Substring(12, 1);
                 // Any char other than '1' reads as false.
-                res.IsSpecific = (isSpecific == "1") ? true : false;
+                res.IsSpecific = isSpecific == "1";
                 res.PassportNumber = data.Substring(13, 10);
 
                 if (data.Length > (13 + 10))
