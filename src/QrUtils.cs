@@ -400,9 +400,9 @@ namespace QRLib
             // The number of distinct packet numbers must equal TotalPacket of the first packet, so
             // repeats pass, e.g. seven packets numbered 0,1,2,0,1,2,0 with TotalPacket 3. An empty
             // input makes First throw InvalidOperationException.
-            var uniqTotalPackArr = 
+            var uniqPacketNums = 
                 (from a in toUnzipList select a.PacketNum).Distinct();
-            if(toUnzipList.First().TotalPacket != uniqTotalPackArr.ToList().Count)
+            if(toUnzipList.First().TotalPacket != uniqPacketNums.ToList().Count)
             {
                 throw new InvalidOperationException("Количество переданных пакетов не совпадает с необходимым для распаковки количеством пакетов данных");
             }
@@ -459,13 +459,13 @@ namespace QRLib
                 // The lambda captures packetNum and totalPackets as variables, so it reads
                 // whatever they hold at the moment it is called. The prefix is the Guid's default
                 // 36-character form followed by two two-digit numbers.
-                Func<string> kwargsGetPrefix =
+                Func<string> createPrefix =
                     () =>
                     {
                         string docIdStr = encoding.GetString(docIdBytes);
                         return $"{docIdStr}{packetNum:D2}{totalPackets:D2}";
                     };
-                var evenData = evenMatrixDataRanges(zipStr, kwargsGetPrefix, eclRange, ref packetNum);
+                var evenData = evenMatrixDataRanges(zipStr, createPrefix, eclRange, ref packetNum);
                 totalPackets = (byte)evenData.Length;
                 packetNum = 0;
 
@@ -506,7 +506,7 @@ namespace QRLib
                 var docIdBytes = encoding.GetBytes(docId.ToString());
                 byte packetNum = 0;
                 byte totalPackets = 0;
-                Func<string> kwargsGetPrefix =
+                Func<string> createPrefix =
                     () =>
                     {
                         string docIdStr = encoding.GetString(docIdBytes);
@@ -514,7 +514,7 @@ namespace QRLib
                     };
                 // This first split only counts the parts. packetNum is never incremented and
                 // totalPackets is still 0, so every prefix carries zeros of the final width.
-                var evenData = evenMatrixDataRanges(zipStr, kwargsGetPrefix, eclRange, ref packetNum);
+                var evenData = evenMatrixDataRanges(zipStr, createPrefix, eclRange, ref packetNum);
                 totalPackets = (byte)evenData.Length;
                 packetNum = 0;
 
@@ -522,7 +522,7 @@ namespace QRLib
                 // current packetNum and then increments it, and that writes the real total.
                 if (totalPackets <= qrCodeCount)
                 {
-                    kwargsGetPrefix =
+                    createPrefix =
                         () =>
                         {
                             string docIdStr = encoding.GetString(docIdBytes);
@@ -531,7 +531,7 @@ namespace QRLib
                     // evenMatrixDataRanges resets packetNum to 0 through its ref parameter before
                     // every split attempt. Since the lambda captured that same variable, a retried
                     // attempt numbers from 0 again instead of continuing.
-                    evenData = evenMatrixDataRanges(zipStr, kwargsGetPrefix, eclRange, ref packetNum);
+                    evenData = evenMatrixDataRanges(zipStr, createPrefix, eclRange, ref packetNum);
                     foreach (string dataRow in evenData)
                     {
                         // Each part becomes a square BMP of imgSize pixels at the chosen level.
@@ -549,17 +549,17 @@ namespace QRLib
                     uniqCount = res.Count;
                     var cloneResList = res.ToList();
                     var i = uniqCount;
-                    var qrCodeCountLocal = 0;
+                    var sourceIndex = 0;
                     while(i< qrCodeCount)
                     {
                         // Wraps the index back to the first distinct image after the last one.
-                        if (qrCodeCountLocal >= cloneResList.Count) qrCodeCountLocal = 0;
-                        var source = cloneResList[qrCodeCountLocal];
-                        var res3 = new byte[source.Length];
-                        source.CopyTo(res3, 0);
-                        res.Add(res3);
+                        if (sourceIndex >= cloneResList.Count) sourceIndex = 0;
+                        var source = cloneResList[sourceIndex];
+                        var copy = new byte[source.Length];
+                        source.CopyTo(copy, 0);
+                        res.Add(copy);
                         i++;
-                        qrCodeCountLocal++;
+                        sourceIndex++;
                     }
                     
                     return res;
