@@ -420,8 +420,7 @@ namespace QRLib
                 }
                 // Decompression uses the caller's archiver type.
                 var unzipedArc = GetZIP(zipType);
-                var unzipedStr = unzipedArc.UnzipStream(ms);
-                return unzipedStr;
+                return unzipedArc.UnzipStream(ms);
             }
 
         }
@@ -438,8 +437,7 @@ namespace QRLib
             var zipArc = GetZIP(zipType);
             // The whole text is compressed once; each level below only re-splits this string.
             var zipStr = zipArc.ZipString(data);
-            var zipStrLength = zipStr.Length;
-            compressedSize = zipStrLength;
+            compressedSize = zipStr.Length;
             // totalPackets lives outside the loop, so after the first level the prefix lambda
             // formats the count found for the previous level. Under D2 that does not change the
             // prefix width while counts stay below 100.
@@ -494,8 +492,7 @@ namespace QRLib
             // The document is compressed once with the requested archiver; every level below
             // re-splits this same string.
             var zipStr = zipArc.ZipString(data);
-            var zipStrLength = zipStr.Length;
-            compressedSize = zipStrLength;
+            compressedSize = zipStr.Length;
             // Levels run from H to L and the first whose split fits into qrCodeCount codes is
             // rendered.
             foreach (var er in __eclRanges)
@@ -1253,8 +1250,7 @@ namespace QRLib
             {
                 throw new InvalidOperationException(NO_COMPATIBLE_VERSION_STRING);
             }
-            var unzippedData = prefix.UnzipNoPrefixData();
-            return unzippedData;
+            return prefix.UnzipNoPrefixData();
         }
 
         private string addPrefixToQrData(QrCodeInfo qrCodeData, ZipType zipType, 
@@ -1270,8 +1266,7 @@ namespace QRLib
                     cnt
                 );
             // The code text is the prefix followed directly by the data slice.
-            encodedData = $"{prefix.ToString()}{encodedData}";
-            return encodedData;
+            return $"{prefix.ToString()}{encodedData}";
         }
 
         private ZipType getBestArc(string data, out string encodedData)
