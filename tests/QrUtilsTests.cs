@@ -1,5 +1,5 @@
 /*
- * Tests of the QrUtils jobs: the images are read back with ZXing, as a scanner would read them,
+ * Tests of QrUtils: the images are read back with ZXing, as a scanner would read them,
  * and the read texts are passed to the parsing methods.
  */
 using System;
